@@ -31,11 +31,6 @@ namespace KK_ToExcel.Tests
             Assembly.Load("Program").EntryPoint.Invoke(null, new object[] { new string[0] });
         }
 
-        private static ExcelWorksheet OpenSheet(ExcelPackage Package)
-        {
-            return Package.Workbook.Worksheets["Sheet1"];
-        }
-
         [Fact]
         public void QueueConversion()
         {
@@ -47,14 +42,14 @@ namespace KK_ToExcel.Tests
 
             using (ExcelPackage Package = new ExcelPackage(new FileInfo(Path.ChangeExtension(First, ".xlsx"))))
             {
-                ExcelWorksheet Sheet = OpenSheet(Package);
+                ExcelWorksheet Sheet = Package.Workbook.Worksheets["Sheet1"];
                 Assert.Null(Sheet.Cells[1, 1].Value);
                 Assert.Equal(new object[] { "a", "b", "c", "d" }, new[] { Sheet.Cells[2, 1].Value, Sheet.Cells[2, 2].Value, Sheet.Cells[2, 3].Value, Sheet.Cells[2, 4].Value });
                 Assert.Equal(new object[] { "e", "f", null, null }, new[] { Sheet.Cells[3, 1].Value, Sheet.Cells[3, 2].Value, Sheet.Cells[3, 3].Value, Sheet.Cells[3, 4].Value });
             }
             using (ExcelPackage Package = new ExcelPackage(new FileInfo(Path.ChangeExtension(Second, ".xlsx"))))
             {
-                Assert.Equal("z", OpenSheet(Package).Cells[2, 3].Value);
+                Assert.Equal("z", Package.Workbook.Worksheets["Sheet1"].Cells[2, 3].Value);
             }
             Assert.False(File.Exists(First));
             Assert.False(File.Exists(Second));
@@ -76,7 +71,7 @@ namespace KK_ToExcel.Tests
             {
                 using (ExcelPackage Package = new ExcelPackage(new FileInfo(Path.Combine(Folder, Type + ".xlsx"))))
                 {
-                    Assert.Equal(Type, OpenSheet(Package).Cells[2, 1].Value);
+                    Assert.Equal(Type, Package.Workbook.Worksheets["Sheet1"].Cells[2, 1].Value);
                 }
             }
         }
@@ -90,7 +85,7 @@ namespace KK_ToExcel.Tests
 
             using (ExcelPackage Package = new ExcelPackage(new FileInfo(Path.ChangeExtension(Text, ".xlsx"))))
             {
-                ExcelWorksheet Sheet = OpenSheet(Package);
+                ExcelWorksheet Sheet = Package.Workbook.Worksheets["Sheet1"];
                 Func<int, int, string> Fill = (Row, Column) => Sheet.Cells[Row, Column].Style.Fill.BackgroundColor.Rgb;
 
                 for (var Column = 1; Column <= 4; Column++)
