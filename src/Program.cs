@@ -43,7 +43,7 @@ namespace KK_ToExcel
                 {
                     // Each queue entry has the form "Template#path". Lines without a '#',
                     // including a trailing empty line, are skipped.
-                    string[] ArrayTemplate = ConvertList.Split('#');
+                    string[] ArrayTemplate = ConvertList.Split(new char[] { '#' }, 2);
 
                     if (ArrayTemplate.Count() >= 2)
                     {
@@ -98,7 +98,7 @@ namespace KK_ToExcel
 
             FileInfo TemplateFile = new FileInfo(Path.Combine(CurrentPath, TemplateXlsx));
 
-            if (TemplateFile == null)
+            if (!TemplateFile.Exists)
                 return false;
 
 
