@@ -141,12 +141,12 @@ namespace KK_ToExcel
                         worksheet.Cells[Row, 4].Value = TxtContent[3];
 
 
-                    bool IsExpainStyle = false;
+                    bool IsExplainStyle = false;
 
                     // A row whose first cell is "编号" is treated as a header. Its blue fill is
                     // applied after the normal colours, so it overrides them.
                     if (TxtContent[0] == "编号")
-                        IsExpainStyle = true;
+                        IsExplainStyle = true;
 
 
                     var ColorList1 = Color.FromArgb(255, 226, 239, 218);
@@ -182,7 +182,7 @@ namespace KK_ToExcel
                         }
                     }
 
-                    if (IsExpainStyle)
+                    if (IsExplainStyle)
                     {
                         for (var column = 1; column <= 4; column++)
                         {
